@@ -329,6 +329,7 @@ namespace ChristTree
             {
                 if (hotSpot.IsHanging)
                 {
+                    AcceptChanges();
                     uiState = UI_STATE.SELECT_PROPERTIES;
                     isChanged = false;                    
                 }

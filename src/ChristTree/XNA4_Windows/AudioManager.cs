@@ -348,6 +348,15 @@ namespace ChristTree
 
             _fadeSong = new FadeEffect(MediaPlayer.Volume, targetVolume, duration);
         }
+
+        public override void Update(GameTime gameTime)
+        {
+            if (_fadeSong != null && _fadeSong.IsFading)
+            {
+                _fadeSong.IsFading = !_fadeSong.Update(gameTime.ElapsedGameTime);
+                MusicVolume = _fadeSong.GetVolume();
+            }
+        }
         #endregion
 
         #region PlaySound
@@ -555,7 +564,7 @@ namespace ChristTree
                 LoadSound("wind2", "sfx/wind2");
                 LoadSound("windstartsnow", "sfx/windstartsnow");
             }
-            else if (soundPack == Config.Sound_Packs.Disabled)
+            else if (soundPack == Config.Sound_Packs.Silence)
             {
                 UnloadContentSound();
             }

@@ -455,7 +455,7 @@ namespace ChristTree
                     {
                         PlayerUI e = playerUI[ji];
 
-                        if (camera.cameraType == Camera.CAMERA_TYPE.AUTO)
+                        if (camera.cameraType == Camera.CAMERA_TYPE.STOP)
                             camera.cameraType = Camera.CAMERA_TYPE.MANUAL;
 
                         //camera switcher
@@ -598,7 +598,7 @@ namespace ChristTree
                                 if (spot.isLight == false)
                                 {
                                     playerUI[ji].setHotspot(null);
-                                    spot = (TheTree.Light)spot.Parent.lights[spot.Index];
+                                    spot = (TheTree.GlassBall)spot.Parent.lights[spot.Index];
                                     while (spot.Selected)
                                     {
                                         spot = spot.nextSpotRight;

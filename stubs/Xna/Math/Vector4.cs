@@ -1,0 +1,67 @@
+// Stand-in for XNA 3.1 Microsoft.Xna.Framework.Vector4: real math in XNA's conventions
+// (row vectors), handed on to System.Numerics.
+using System;
+using System.Runtime.CompilerServices;
+
+namespace Microsoft.Xna.Framework
+{
+    public struct Vector4 : IEquatable<Vector4>
+    {
+        public float X;
+        public float Y;
+        public float Z;
+        public float W;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+            W = w;
+        }
+
+        public Vector4(Vector3 value, float w)
+        {
+            X = value.X;
+            Y = value.Y;
+            Z = value.Z;
+            W = w;
+        }
+
+        public Vector4(Vector2 value, float z, float w)
+        {
+            X = value.X;
+            Y = value.Y;
+            Z = z;
+            W = w;
+        }
+
+        public static Vector4 Zero => new Vector4(0f, 0f, 0f, 0f);
+        public static Vector4 One => new Vector4(1f, 1f, 1f, 1f);
+
+        internal System.Numerics.Vector4 ToNumerics() => Unsafe.BitCast<Vector4, System.Numerics.Vector4>(this);
+        internal static Vector4 FromNumerics(System.Numerics.Vector4 v) => Unsafe.BitCast<System.Numerics.Vector4, Vector4>(v);
+
+        public static Vector4 Transform(Vector4 vector, Matrix matrix)
+        {
+            return FromNumerics(System.Numerics.Vector4.Transform(vector.ToNumerics(), matrix.ToNumerics()));
+        }
+
+        public static Vector4 Transform(Vector3 position, Matrix matrix)
+        {
+            return FromNumerics(System.Numerics.Vector4.Transform(position.ToNumerics(), matrix.ToNumerics()));
+        }
+
+        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
+        public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
+        public static Vector4 operator -(Vector4 v) => new Vector4(-v.X, -v.Y, -v.Z, -v.W);
+        public static Vector4 operator *(Vector4 v, float s) => new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s);
+        public static Vector4 operator *(float s, Vector4 v) => new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s);
+        public static bool operator ==(Vector4 a, Vector4 b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W;
+        public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
+
+        public bool Equals(Vector4 other) => this == other;
+        public override bool Equals(object obj) => obj is Vector4 v && this == v;
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z, W);
+    }
+}
