@@ -18,8 +18,12 @@ namespace ChristTree.Tests
         readonly TextWriter console = Console.Out;
         public readonly GameEngine Game;
 
+        // The storage device's folder lives under this session's own local application data.
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "christtree-" + Guid.NewGuid());
+
         public Session()
         {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
             Console.SetOut(output);
             XTrace.getErrors().Clear();
             Game = new GameEngine();
@@ -67,20 +71,41 @@ namespace ChristTree.Tests
             return Menu().Press("A").Wait(0.1);
         }
 
+        public TheTree Tree
+        {
+            get { return Get<TheTree>("Tree"); }
+        }
+
+        public PlayerUI Player(int index)
+        {
+            return Get<PlayerUI[]>("playerUI")[index];
+        }
+
+        public bool Exiting
+        {
+            get { return Field<bool>(Game, "exiting"); }
+        }
+
         public T Get<T>(string field)
         {
             return Field<T>(Game, field);
         }
 
+        // A field of the object or of one of its base classes, private ones included.
         public static T Field<T>(object owner, string field)
         {
-            return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+            Type type = owner.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
+                type = type.BaseType;
+            return (T)type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
         public void Dispose()
         {
             Console.SetOut(console);
             Game.Dispose();
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
         }
     }
 }
