@@ -330,6 +330,7 @@ namespace ChristTree
                 if (hotSpot.IsHanging)
                 {
                     AcceptChanges();
+                    oryginalDecoration.IsOn = hotSpot.IsOn;
                     uiState = UI_STATE.SELECT_PROPERTIES;
                     isChanged = false;                    
                 }
