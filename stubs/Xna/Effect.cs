@@ -122,13 +122,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
         protected Effect(GraphicsDevice graphicsDevice, IList<EffectParameter> parameters, IList<EffectTechnique> techniques)
         {
-            GraphicsDevice = graphicsDevice;
             Parameters = new EffectParameterCollection(parameters);
             Techniques = new EffectTechniqueCollection(techniques);
             CurrentTechnique = Techniques.Count > 0 ? Techniques[0] : null;
         }
 
-        public GraphicsDevice GraphicsDevice { get; private set; }
         public EffectParameterCollection Parameters { get; private set; }
         public EffectTechniqueCollection Techniques { get; private set; }
         public EffectTechnique CurrentTechnique { get; set; }

@@ -173,11 +173,6 @@ namespace Microsoft.Xna.Framework
         public bool IsFixedTimeStep { get; set; }
         public TimeSpan TargetElapsedTime { get; set; }
 
-        public GameServiceContainer Services
-        {
-            get { return services; }
-        }
-
         public GraphicsDevice GraphicsDevice
         {
             get { return graphics == null ? null : graphics.GraphicsDevice; }

@@ -83,7 +83,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public PresentationParameters PresentationParameters { get; private set; }
-        public Viewport Viewport { get; set; }
+        public Viewport Viewport { get; private set; }
         public RenderState RenderState { get; private set; }
         public VertexStreamCollection Vertices { get; private set; }
         public VertexDeclaration VertexDeclaration { get; set; }
@@ -154,16 +154,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class VertexDeclaration
     {
-        readonly VertexElement[] elements;
-
         public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements)
         {
-            this.elements = (VertexElement[])elements.Clone();
-        }
-
-        public VertexElement[] GetVertexElements()
-        {
-            return (VertexElement[])elements.Clone();
         }
     }
 
@@ -313,8 +305,8 @@ namespace Microsoft.Xna.Framework.Graphics
             LineSpacing = (int)Math.Ceiling(size * 4 / 3);
         }
 
-        public float Spacing { get; set; }
-        public int LineSpacing { get; set; }
+        public float Spacing { get; private set; }
+        public int LineSpacing { get; private set; }
 
         public Vector2 MeasureString(string text)
         {

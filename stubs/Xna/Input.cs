@@ -97,7 +97,6 @@ namespace Microsoft.Xna.Framework.Input
     public struct GamePadCapabilities
     {
         public GamePadType GamePadType { get; internal set; }
-        public bool IsConnected { get; internal set; }
     }
 
     public struct KeyboardState
@@ -129,7 +128,7 @@ namespace Microsoft.Xna.Framework.Input
         public static GamePadCapabilities GetCapabilities(PlayerIndex playerIndex)
         {
             bool connected = GetState(playerIndex).IsConnected;
-            return new GamePadCapabilities { IsConnected = connected, GamePadType = connected ? GamePadType.GamePad : GamePadType.Unknown };
+            return new GamePadCapabilities { GamePadType = connected ? GamePadType.GamePad : GamePadType.Unknown };
         }
 
         static readonly Dictionary<string, Buttons> ButtonWords = new Dictionary<string, Buttons>

@@ -11,10 +11,6 @@ namespace Microsoft.Xna.Framework
 
         public BoundingSphere(Vector3 center, float radius)
         {
-            if (radius < 0f)
-            {
-                throw new ArgumentException("The radius cannot be negative.", nameof(radius));
-            }
             Center = center;
             Radius = radius;
         }
@@ -46,12 +42,7 @@ namespace Microsoft.Xna.Framework
         // Centre of the points' bounding box, radius the farthest point from it.
         public static BoundingSphere CreateFromPoints(IEnumerable<Vector3> points)
         {
-            ArgumentNullException.ThrowIfNull(points);
             List<Vector3> list = new List<Vector3>(points);
-            if (list.Count == 0)
-            {
-                throw new ArgumentException("There are no points.", nameof(points));
-            }
             System.Numerics.Vector3 min = list[0].ToNumerics();
             System.Numerics.Vector3 max = min;
             foreach (Vector3 p in list)

@@ -43,16 +43,6 @@ namespace Microsoft.Xna.Framework
             A = ToByte(a);
         }
 
-        public Color(Vector3 vector)
-            : this(vector.X, vector.Y, vector.Z, 1f)
-        {
-        }
-
-        public Color(Vector4 vector)
-            : this(vector.X, vector.Y, vector.Z, vector.W)
-        {
-        }
-
         // XNA's PackUNorm: NaN is 0, clamp to 0..1, scale by 255, round to nearest (ties to even).
         private static byte ToByte(float value)
         {
@@ -91,12 +81,6 @@ namespace Microsoft.Xna.Framework
         public override bool Equals(object obj) => obj is Color c && this == c;
         public override int GetHashCode() => HashCode.Combine(R, G, B, A);
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{R:{0} G:{1} B:{2} A:{3}}}", R, G, B, A);
-        }
-
-        public static Color TransparentBlack => new Color(0, 0, 0, 0);
         public static Color Black => new Color(0, 0, 0, 255);
         public static Color White => new Color(255, 255, 255, 255);
         public static Color Snow => new Color(255, 250, 250, 255);

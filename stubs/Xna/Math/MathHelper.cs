@@ -7,17 +7,10 @@ namespace Microsoft.Xna.Framework
     {
         public const float Pi = MathF.PI;
         public const float TwoPi = MathF.PI * 2f;
-        public const float PiOver2 = MathF.PI / 2f;
-        public const float PiOver4 = MathF.PI / 4f;
 
         public static float ToRadians(float degrees)
         {
             return degrees * (Pi / 180f);
-        }
-
-        public static float ToDegrees(float radians)
-        {
-            return radians * (180f / Pi);
         }
 
         public static float Clamp(float value, float min, float max)

@@ -79,11 +79,6 @@ namespace Microsoft.Xna.Framework
             return FromNumerics(System.Numerics.Matrix4x4.CreateRotationY(radians));
         }
 
-        public static Matrix CreateRotationZ(float radians)
-        {
-            return FromNumerics(System.Numerics.Matrix4x4.CreateRotationZ(radians));
-        }
-
         public static Matrix CreateFromYawPitchRoll(float yaw, float pitch, float roll)
         {
             return FromNumerics(System.Numerics.Matrix4x4.CreateFromYawPitchRoll(yaw, pitch, roll));

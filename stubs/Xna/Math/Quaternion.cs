@@ -19,8 +19,6 @@ namespace Microsoft.Xna.Framework
             W = w;
         }
 
-        public static Quaternion Identity => new Quaternion(0f, 0f, 0f, 1f);
-
         internal System.Numerics.Quaternion ToNumerics() => Unsafe.BitCast<Quaternion, System.Numerics.Quaternion>(this);
         internal static Quaternion FromNumerics(System.Numerics.Quaternion q) => Unsafe.BitCast<System.Numerics.Quaternion, Quaternion>(q);
 
@@ -35,9 +33,5 @@ namespace Microsoft.Xna.Framework
             return FromNumerics(System.Numerics.Quaternion.Concatenate(value1.ToNumerics(), value2.ToNumerics()));
         }
 
-        public static Quaternion operator *(Quaternion quaternion1, Quaternion quaternion2)
-        {
-            return FromNumerics(quaternion1.ToNumerics() * quaternion2.ToNumerics());
-        }
     }
 }

@@ -18,11 +18,6 @@ namespace Microsoft.Xna.Framework
             Height = height;
         }
 
-        public int Left => X;
-        public int Right => X + Width;
-        public int Top => Y;
-        public int Bottom => Y + Height;
-
         public static bool operator ==(Rectangle a, Rectangle b) =>
             a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
         public static bool operator !=(Rectangle a, Rectangle b) => !(a == b);

@@ -17,14 +17,7 @@ namespace Microsoft.Xna.Framework
             Y = y;
         }
 
-        public Vector2(float value)
-        {
-            X = value;
-            Y = value;
-        }
-
         public static Vector2 Zero => new Vector2(0f, 0f);
-        public static Vector2 One => new Vector2(1f, 1f);
 
         internal System.Numerics.Vector2 ToNumerics() => Unsafe.BitCast<Vector2, System.Numerics.Vector2>(this);
         internal static Vector2 FromNumerics(System.Numerics.Vector2 v) => Unsafe.BitCast<System.Numerics.Vector2, Vector2>(v);
@@ -34,20 +27,10 @@ namespace Microsoft.Xna.Framework
             return ToNumerics().Length();
         }
 
-        public void Normalize()
-        {
-            float inv = 1f / Length();
-            X *= inv;
-            Y *= inv;
-        }
-
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
         public static Vector2 operator -(Vector2 v) => new Vector2(-v.X, -v.Y);
-        public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.X * b.X, a.Y * b.Y);
         public static Vector2 operator *(Vector2 v, float s) => new Vector2(v.X * s, v.Y * s);
-        public static Vector2 operator *(float s, Vector2 v) => new Vector2(v.X * s, v.Y * s);
-        public static Vector2 operator /(Vector2 v, float d) => new Vector2(v.X / d, v.Y / d);
         public static bool operator ==(Vector2 a, Vector2 b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
@@ -55,10 +38,5 @@ namespace Microsoft.Xna.Framework
         public override bool Equals(object obj) => obj is Vector2 v && this == v;
         public override int GetHashCode() => HashCode.Combine(X, Y);
 
-        public override string ToString()
-        {
-            CultureInfo c = CultureInfo.CurrentCulture;
-            return string.Format(c, "{{X:{0} Y:{1}}}", X.ToString(c), Y.ToString(c));
-        }
     }
 }

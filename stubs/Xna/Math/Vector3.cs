@@ -36,14 +36,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Zero => new Vector3(0f, 0f, 0f);
         public static Vector3 One => new Vector3(1f, 1f, 1f);
         public static Vector3 Up => new Vector3(0f, 1f, 0f);
-        public static Vector3 Down => new Vector3(0f, -1f, 0f);
-        public static Vector3 Forward => new Vector3(0f, 0f, -1f);
-        public static Vector3 Backward => new Vector3(0f, 0f, 1f);
-        public static Vector3 Left => new Vector3(-1f, 0f, 0f);
-        public static Vector3 Right => new Vector3(1f, 0f, 0f);
-        public static Vector3 UnitX => new Vector3(1f, 0f, 0f);
-        public static Vector3 UnitY => new Vector3(0f, 1f, 0f);
-        public static Vector3 UnitZ => new Vector3(0f, 0f, 1f);
 
         internal System.Numerics.Vector3 ToNumerics() => Unsafe.BitCast<Vector3, System.Numerics.Vector3>(this);
         internal static Vector3 FromNumerics(System.Numerics.Vector3 v) => Unsafe.BitCast<System.Numerics.Vector3, Vector3>(v);
@@ -66,12 +58,6 @@ namespace Microsoft.Xna.Framework
             Z *= inv;
         }
 
-        public static Vector3 Normalize(Vector3 value)
-        {
-            value.Normalize();
-            return value;
-        }
-
         public static float Distance(Vector3 value1, Vector3 value2)
         {
             return System.Numerics.Vector3.Distance(value1.ToNumerics(), value2.ToNumerics());
@@ -80,16 +66,6 @@ namespace Microsoft.Xna.Framework
         public static float Dot(Vector3 vector1, Vector3 vector2)
         {
             return System.Numerics.Vector3.Dot(vector1.ToNumerics(), vector2.ToNumerics());
-        }
-
-        public static Vector3 Cross(Vector3 vector1, Vector3 vector2)
-        {
-            return FromNumerics(System.Numerics.Vector3.Cross(vector1.ToNumerics(), vector2.ToNumerics()));
-        }
-
-        public static Vector3 Lerp(Vector3 value1, Vector3 value2, float amount)
-        {
-            return value1 + (value2 - value1) * amount;
         }
 
         public static Vector3 Transform(Vector3 position, Matrix matrix)
@@ -107,7 +83,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator -(Vector3 v) => new Vector3(-v.X, -v.Y, -v.Z);
         public static Vector3 operator *(Vector3 a, Vector3 b) => new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
         public static Vector3 operator *(Vector3 v, float s) => new Vector3(v.X * s, v.Y * s, v.Z * s);
-        public static Vector3 operator *(float s, Vector3 v) => new Vector3(v.X * s, v.Y * s, v.Z * s);
         public static Vector3 operator /(Vector3 v, float d) => new Vector3(v.X / d, v.Y / d, v.Z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
@@ -116,10 +91,5 @@ namespace Microsoft.Xna.Framework
         public override bool Equals(object obj) => obj is Vector3 v && this == v;
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
-        public override string ToString()
-        {
-            CultureInfo c = CultureInfo.CurrentCulture;
-            return string.Format(c, "{{X:{0} Y:{1} Z:{2}}}", X.ToString(c), Y.ToString(c), Z.ToString(c));
-        }
     }
 }

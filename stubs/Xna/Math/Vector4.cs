@@ -20,43 +20,9 @@ namespace Microsoft.Xna.Framework
             W = w;
         }
 
-        public Vector4(Vector3 value, float w)
-        {
-            X = value.X;
-            Y = value.Y;
-            Z = value.Z;
-            W = w;
-        }
-
-        public Vector4(Vector2 value, float z, float w)
-        {
-            X = value.X;
-            Y = value.Y;
-            Z = z;
-            W = w;
-        }
-
-        public static Vector4 Zero => new Vector4(0f, 0f, 0f, 0f);
-        public static Vector4 One => new Vector4(1f, 1f, 1f, 1f);
-
         internal System.Numerics.Vector4 ToNumerics() => Unsafe.BitCast<Vector4, System.Numerics.Vector4>(this);
         internal static Vector4 FromNumerics(System.Numerics.Vector4 v) => Unsafe.BitCast<System.Numerics.Vector4, Vector4>(v);
 
-        public static Vector4 Transform(Vector4 vector, Matrix matrix)
-        {
-            return FromNumerics(System.Numerics.Vector4.Transform(vector.ToNumerics(), matrix.ToNumerics()));
-        }
-
-        public static Vector4 Transform(Vector3 position, Matrix matrix)
-        {
-            return FromNumerics(System.Numerics.Vector4.Transform(position.ToNumerics(), matrix.ToNumerics()));
-        }
-
-        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
-        public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
-        public static Vector4 operator -(Vector4 v) => new Vector4(-v.X, -v.Y, -v.Z, -v.W);
-        public static Vector4 operator *(Vector4 v, float s) => new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s);
-        public static Vector4 operator *(float s, Vector4 v) => new Vector4(v.X * s, v.Y * s, v.Z * s, v.W * s);
         public static bool operator ==(Vector4 a, Vector4 b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W;
         public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 

@@ -22,8 +22,6 @@ namespace Microsoft.Xna.Framework.Graphics
             MaxDepth = 1f;
         }
 
-        public float AspectRatio => Width != 0 && Height != 0 ? Width / (float)Height : 0f;
-
         public Vector3 Project(Vector3 source, Matrix projection, Matrix view, Matrix world)
         {
             Matrix matrix = world * view * projection;
