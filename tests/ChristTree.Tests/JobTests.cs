@@ -104,6 +104,7 @@ namespace ChristTree.Tests
                 Assert.Same(first, player.getHotSpot());
                 Assert.False(first.IsHanging);
                 Assert.Contains("(sound: bottle)", s.Output);
+                Assert.True(Session.Field<int>(s.Get<SparkParticleSystem>("spark"), "firstFreeParticle") > 0);
 
                 s.Press("up");
                 Assert.Same(first.nextSpotUp, player.getHotSpot());

@@ -121,6 +121,20 @@ namespace ChristTree.Tests
             }
         }
 
+        [Fact]
+        public void LoadWithNoSaveSaysNotFoundAndAShortSaveFails()
+        {
+            using (Session s = new Session().Wait(0.02))
+            {
+                Guide.MarkPurchased();
+                s.Menu().Press("down", "down", "A");
+                Assert.Contains("File with save for player  not found.", s.Screen);
+                File.WriteAllBytes(Path.Combine(s.Folder, "SavedGames", "ChristTree", "tree.xml"), new byte[10]);
+                s.Press("A", "A");
+                Assert.Contains("Load failed!", s.Screen);
+            }
+        }
+
         // PlayerUI, on player one's cursor
 
         [Theory]
