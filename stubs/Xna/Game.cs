@@ -43,14 +43,6 @@ namespace Microsoft.Xna.Framework
     {
     }
 
-    public class GameServiceContainer : IServiceProvider
-    {
-        public object GetService(Type serviceType)
-        {
-            return null;
-        }
-    }
-
     public class GameWindow
     {
         readonly Game game;
@@ -149,7 +141,6 @@ namespace Microsoft.Xna.Framework
     public class Game : IDisposable
     {
         internal GraphicsDeviceManager graphics;
-        readonly GameServiceContainer services = new GameServiceContainer();
         readonly Stopwatch clock = new Stopwatch();
         TimeSpan totalTime;
         bool initialized;
@@ -158,7 +149,7 @@ namespace Microsoft.Xna.Framework
         public Game()
         {
             Components = new GameComponentCollection();
-            Content = new ContentManager(services);
+            Content = new ContentManager(null);
             Window = new GameWindow(this);
             IsFixedTimeStep = true;
             TargetElapsedTime = TimeSpan.FromTicks(166667);
