@@ -812,7 +812,7 @@ namespace ChristTree
             effect.View = view;
             effect.Projection = projection;
             effect.World = position;
-            effect.DiffuseColor = new Vector3((float)col.R/2f, (float)col.G/2f, (float)col.B/2f);
+            effect.DiffuseColor = new Vector3((float)col.R/255f, (float)col.G/255f, (float)col.B/255f);
             effect.EnableDefaultLighting();
             mesh.Draw();
 

@@ -1,7 +1,8 @@
 // Stand-in for XNA 3.1's audio device (SoundEffect) and media player (Song, MediaPlayer): nothing is
-// heard. Each sound effect started prints "(sound: NAME)" and each song started "(song: NAME)". The
-// media player plays a song for its length in game time; one that ends without IsRepeating leaves the
-// player Stopped and raises ActiveSongChanged; a repeating one loops.
+// heard. Each sound effect started prints "(sound: NAME)" and each song started "(song: NAME)". A sound
+// instance plays for its length in game time, a looped one for ever. The media player plays a song for
+// its length in game time; one that ends without IsRepeating leaves the player Stopped and raises
+// ActiveSongChanged; a repeating one loops.
 using System;
 using Microsoft.Xna.Framework.Audio;
 
@@ -11,16 +12,23 @@ namespace Microsoft.Xna.Framework.Audio
     {
     }
 
+    public enum SoundState { Playing, Paused, Stopped }
+
     public class SoundEffect
     {
         static float masterVolume = 1;
 
-        internal SoundEffect(string name)
+        // game time, advanced each frame by the game loop
+        internal static TimeSpan Clock;
+
+        internal SoundEffect(string name, TimeSpan duration)
         {
             Name = name;
+            Duration = duration;
         }
 
         public string Name { get; private set; }
+        internal TimeSpan Duration { get; private set; }
 
         public static float MasterVolume
         {
@@ -43,6 +51,8 @@ namespace Microsoft.Xna.Framework.Audio
     public class SoundEffectInstance
     {
         readonly SoundEffect effect;
+        TimeSpan end, left;
+        bool started, paused;
 
         internal SoundEffectInstance(SoundEffect effect)
         {
@@ -54,17 +64,38 @@ namespace Microsoft.Xna.Framework.Audio
         public float Pan { get; set; }
         public bool IsLooped { get; set; }
 
+        public SoundState State
+        {
+            get
+            {
+                if (paused)
+                    return SoundState.Paused;
+                return started && (IsLooped || SoundEffect.Clock < end) ? SoundState.Playing : SoundState.Stopped;
+            }
+        }
+
         public void Play()
         {
+            started = true;
+            paused = false;
+            end = SoundEffect.Clock + effect.Duration;
             Console.WriteLine("(sound: " + effect.Name + ")");
         }
 
         public void Pause()
         {
+            if (State != SoundState.Playing)
+                return;
+            left = end - SoundEffect.Clock;
+            paused = true;
         }
 
         public void Resume()
         {
+            if (!paused)
+                return;
+            end = SoundEffect.Clock + left;
+            paused = false;
         }
     }
 }

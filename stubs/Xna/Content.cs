@@ -79,7 +79,7 @@ namespace Microsoft.Xna.Framework.Content
                 return new SpriteFont((float)asset.Element("Size"), (float)asset.Element("Spacing"));
             }
             if (type == typeof(SoundEffect))
-                return new SoundEffect(title);
+                return new SoundEffect(title, WaveLength(bytes));
             if (type == typeof(Song))
                 return new Song(title, WaveLength(bytes));
             throw new ContentLoadException("Error loading \"" + name + "\". " + type.Name + " is not a content type.");

@@ -6,6 +6,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Threading;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -249,6 +250,7 @@ namespace Microsoft.Xna.Framework
             if (GamePad.Advance(elapsed))
                 Exit();
             MediaPlayer.Advance(elapsed);
+            SoundEffect.Clock += elapsed;
             Update(gameTime);
             Draw(gameTime);
             GraphicsDevice.Present();

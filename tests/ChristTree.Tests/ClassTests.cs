@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -120,6 +121,16 @@ namespace ChristTree.Tests
 
                 audio.PlaySound("bottle");
                 Assert.Contains("(sound: bottle)", s.Output);
+
+                // finished sounds free their slots for later ones, which pause and resume
+                for (int i = 0; i < 130; i++)
+                    audio.PlaySound("bottle");
+                s.Wait(0.25);
+                SoundEffectInstance sound = audio.PlaySound("bottle");
+                audio.PauseSound();
+                Assert.Equal(SoundState.Paused, sound.State);
+                audio.ResumeSound();
+                Assert.Equal(SoundState.Playing, sound.State);
             }
         }
 

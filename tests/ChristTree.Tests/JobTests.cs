@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
 
@@ -57,6 +58,8 @@ namespace ChristTree.Tests
                 s.NewTree();
                 Assert.All(s.Tree.Branches, b => Assert.DoesNotContain(b.glassBalls.Concat(b.lights), g => g.IsHanging));
                 Assert.True(s.Player(0).getHotSpot().Selected);
+                BasicEffect arrow = (BasicEffect)Session.Field<Model>(s.Player(0), "arrow").Meshes[0].MeshParts[0].Effect;
+                Assert.Equal(Session.Field<Color>(s.Player(0), "cursorColor").ToVector3(), arrow.DiffuseColor);
                 Assert.Contains("Pad #1", s.Screen);
                 Assert.DoesNotContain("Pad #2", s.Screen);
             }

@@ -95,6 +95,13 @@ namespace ChristTree.Tests
                 Assert.Equal(new { IsHanging = true, isLight = true, BallColor = Color.Blue, Scale = 0.5f, IsOn = true },
                     new { light.IsHanging, light.isLight, light.BallColor, light.Scale, light.IsOn });
                 Assert.Equal(0.015f, AddedMass(branch) - mass, 5);
+
+                // a replaced decoration or light takes its weight off the branch
+                tree.AddGlassBall(ball, 0.02f, Color.Red, 1.2f, TheTree.DecorationType.BALL);
+                tree.AddLight(light, 0.03f, Color.Blue, 0.5f, TheTree.DecorationType.LIGHT);
+                Assert.Equal(0.05f, AddedMass(branch) - mass, 5);
+                Assert.Equal(0f, Session.Field<float>(ball.spring, "additionalMass"));
+                Assert.Equal(0f, Session.Field<float>(light.spring, "additionalMass"));
             }
         }
 

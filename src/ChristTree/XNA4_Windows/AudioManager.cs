@@ -494,7 +494,7 @@ namespace ChristTree
         {
             for (int i = MAX_TRACK_NUMBER; i < _playingSounds.Length; i++)
             {
-                if (_playingSounds[i] == null)
+                if (_playingSounds[i] == null || _playingSounds[i].State == SoundState.Stopped)
                 {
                     return i; // found !
                 }

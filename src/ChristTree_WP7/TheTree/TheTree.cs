@@ -682,7 +682,7 @@ namespace ChristTree
             float f = mass;
             f = (float)(rnd.NextDouble() * (f * 2)) - f;
             spot.IsHanging = true;
-            spot.spring.addAdditionalMass(-spot.Weight);
+            spot.Parent.spring.addAdditionalMass(-spot.Weight);
             spot.Weight = mass;
             spot.BallColor = c;
             spot.Scale = scale;
@@ -704,7 +704,7 @@ namespace ChristTree
             float f = mass;
             f = (float)(rnd.NextDouble() * (f * 2)) - f;
             spot.IsHanging = true;
-            spot.spring.addAdditionalMass(-spot.Weight);
+            spot.Parent.spring.addAdditionalMass(-spot.Weight);
             spot.Weight = mass;
             spot.BallColor = c;
             spot.Scale = scale;
