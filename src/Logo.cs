@@ -12,7 +12,7 @@ namespace ChristTree
 {
     public class Logo
     {
-        const string ZenreRaString = "BRIGHTLAKE \n    STUDIO";
+        const string LogoText = "BRIGHTLAKE \n    STUDIO";
 
         Effect godRays;
 
@@ -35,8 +35,8 @@ namespace ChristTree
         const float introTimeStart = 0;
         float introTime;
 
-        Texture2D introXNCText;
-        Rectangle introXNCTextRect;
+        Texture2D introXNABox;
+        Rectangle introXNABoxRect;
 
         SpriteFont introFont;
 
@@ -44,11 +44,11 @@ namespace ChristTree
         {
             if (introTime > 0)
             {
-                introXNCText = content.Load<Texture2D>("XNABox");
+                introXNABox = content.Load<Texture2D>("XNABox");
 
                 introFont = content.Load<SpriteFont>("GameFont");
 
-                introXNCTextRect = new Rectangle(20, 20, 600, 680);
+                introXNABoxRect = new Rectangle(20, 20, 600, 680);
             }
 
             godRays = content.Load<Effect>(@"Shaders/LogoGodRays");
@@ -72,14 +72,13 @@ namespace ChristTree
             currentTimeSec = 0;
             isFinished = false;
         }
-        Color colorDarkGray = new Color((byte)70, (byte)70, (byte)70);
+        Color colorDarkGray = new Color(70, 70, 70);
 
         public void draw(float elapsedMiliseconds)
         {
             if ((currentTimeSec / speedFactor) > finishTime)
             {
-                bool switchToFade = introTime > 0;
-                if (switchToFade)
+                if (introTime > 0)
                 {
                     graphics.Clear(Color.Black);
 
@@ -88,8 +87,7 @@ namespace ChristTree
 
                     Color colorIntro = Color.White;
                     Color fadeColorIntro = colorDarkGray;
-                    bool check = introTime > 0;
-                    if (check)
+                    if (introTime > 0)
                     {
                         colorIntro = getColorBeetween(Color.Black, Color.White, -introTime, 0);
                         fadeColorIntro = getColorBeetween(Color.Black, colorDarkGray, -introTime, 0);
@@ -101,7 +99,7 @@ namespace ChristTree
                         fadeColorIntro = getColorBeetween(colorDarkGray, Color.Black, -introTime, 0);
                     }
 
-                    spriteBatch.Draw(introXNCText, introXNCTextRect, Color.White);
+                    spriteBatch.Draw(introXNABox, introXNABoxRect, Color.White);
                     print(introFont, new Vector2(1150, 275), "find it on", colorIntro, fadeColorIntro);
                     print(introFont, new Vector2(1320, 325), "XBox Live Indie Games", colorIntro, fadeColorIntro);
 
@@ -121,7 +119,7 @@ namespace ChristTree
 
                 spriteBatch.BeginFont();
 
-                print(font, textPos, ZenreRaString,
+                print(font, textPos, LogoText,
                     getColorBeetween(Color.SeaGreen, Color.SkyBlue, currentTimeSec, 6),
                     getColorBeetween(Color.SlateBlue, Color.Snow, currentTimeSec, 6));
 
@@ -139,7 +137,7 @@ namespace ChristTree
                 godRays.Parameters["ScreenLightPos"].SetValue(new Vector2(raySourcePos.X, raySourcePos.Y + .8f - Math.Min((currentTimeSec * .5f), 3.8f)));
                 godRays.CurrentTechnique.Passes[0].Begin();
 
-                spriteBatch.Draw(texture, new Vector2(0, 0), Color.White);
+                spriteBatch.Draw(texture, Vector2.Zero, Color.White);
 
                 godRays.CurrentTechnique.Passes[0].End();
                 godRays.End();
@@ -153,12 +151,12 @@ namespace ChristTree
 
                 spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
 
-                spriteBatch.Draw(texture, new Vector2(0, 0), Color.White);
+                spriteBatch.Draw(texture, Vector2.Zero, Color.White);
 
                 spriteBatch.End();
 
                 spriteBatch.BeginFont();
-                print(font, textPos, ZenreRaString,
+                print(font, textPos, LogoText,
                     new Color(1 - (currentTimeSec * .4f), 1 - (currentTimeSec * .4f), 1 - (currentTimeSec * .4f)),
                     new Color(0 + (currentTimeSec * .4f), 0 + (currentTimeSec * .4f), 0 + (currentTimeSec * .4f)));
 
@@ -174,9 +172,9 @@ namespace ChristTree
             {
                 float t = Math.Min(currTime, wholeTime) / wholeTime;
 
-                nc.R = (byte)(start.R + (int)(t * ((int)end.R - (int)start.R)));
-                nc.G = (byte)(start.G + (int)(t * ((int)end.G - (int)start.G)));
-                nc.B = (byte)(start.B + (int)(t * ((int)end.B - (int)start.B)));
+                nc.R = (byte)(start.R + (int)(t * (end.R - start.R)));
+                nc.G = (byte)(start.G + (int)(t * (end.G - start.G)));
+                nc.B = (byte)(start.B + (int)(t * (end.B - start.B)));
             }
 
             return nc;
