@@ -65,33 +65,32 @@ namespace ChristTree {
             this.model3D = model;
             int vertexStartIndex = 0;
             int indexStartIndex = 0;
-            ModelMesh mesh = model.Meshes[0];
-            vertexDeclaration = mesh.MeshParts[0].VertexDeclaration;
+            vertexDeclaration = model.Meshes[0].MeshParts[0].VertexDeclaration;
 
             int tempMeshVertices = 0;
             int tempMeshPrimitives = 0;
 
-            foreach (ModelMesh mesh1 in model.Meshes) {
+            foreach (ModelMesh mesh in model.Meshes) {
                 MeshData tempMeshData = new MeshData();
                 tempMeshData.VertexStartIndex = vertexStartIndex;
-                tempMeshData.VertexBufferSize = mesh1.VertexBuffer.SizeInBytes;
+                tempMeshData.VertexBufferSize = mesh.VertexBuffer.SizeInBytes;
                 tempMeshData.IndexStartIndex = indexStartIndex;
-                tempMeshData.IndexBufferSize = mesh1.IndexBuffer.SizeInBytes;
-                tempMeshData.VertexCount = mesh1.MeshParts[0].NumVertices;
-                tempMeshData.PrimitiveCount = mesh1.MeshParts[0].PrimitiveCount;
+                tempMeshData.IndexBufferSize = mesh.IndexBuffer.SizeInBytes;
+                tempMeshData.VertexCount = mesh.MeshParts[0].NumVertices;
+                tempMeshData.PrimitiveCount = mesh.MeshParts[0].PrimitiveCount;
                 tempMeshData.PrimitiveIndex = tempMeshPrimitives;
                 tempMeshData.VertexIndex = tempMeshVertices;
-                tempMeshData.Texture = ((BasicEffect)mesh1.MeshParts[0].Effect).Texture;
-                tempMeshData.BoneIndex = mesh1.ParentBone.Index;
-                tempMeshData.Name = mesh1.Name;
+                tempMeshData.Texture = ((BasicEffect)mesh.MeshParts[0].Effect).Texture;
+                tempMeshData.BoneIndex = mesh.ParentBone.Index;
+                tempMeshData.Name = mesh.Name;
 
-                vertexStartIndex += mesh1.VertexBuffer.SizeInBytes;
-                indexStartIndex += mesh1.IndexBuffer.SizeInBytes;
+                vertexStartIndex += mesh.VertexBuffer.SizeInBytes;
+                indexStartIndex += mesh.IndexBuffer.SizeInBytes;
 
                 this.modelData.Add(tempMeshData);
 
-                tempMeshVertices += mesh1.MeshParts[0].NumVertices;
-                tempMeshPrimitives += mesh1.MeshParts[0].PrimitiveCount;
+                tempMeshVertices += mesh.MeshParts[0].NumVertices;
+                tempMeshPrimitives += mesh.MeshParts[0].PrimitiveCount;
             }
 
             vertexBuffer = new VertexBuffer(device, vertexStartIndex, BufferUsage.WriteOnly);
@@ -184,7 +183,7 @@ namespace ChristTree {
                 device.Indices = mesh.IndexBuffer;
 
                 for (int layer = 0; layer < this.nrOfLayers; layer++) {
-                    this.furEffect.Parameters["CurrentLayer"].SetValue((float)layer / (float)this.nrOfLayers);
+                    this.furEffect.Parameters["CurrentLayer"].SetValue((float)layer / this.nrOfLayers);
                     this.furEffect.CommitChanges();
 
                     this.furEffect.CurrentTechnique.Passes[0].Begin();
