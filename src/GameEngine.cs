@@ -164,8 +164,8 @@ namespace ChristTree
         public GameEngine()
         {
             graphics = new GraphicsDeviceManager(this);
-            graphics.PreferredBackBufferWidth = 1280;
-            graphics.PreferredBackBufferHeight = 720;
+            graphics.PreferredBackBufferWidth = Config.ScreenWidth;
+            graphics.PreferredBackBufferHeight = Config.ScreenHeight;
             IsFixedTimeStep = false;
             graphics.SynchronizeWithVerticalRetrace = false;
             graphics.IsFullScreen = false;
@@ -241,7 +241,7 @@ namespace ChristTree
 
             PresentationParameters pp = GraphicsDevice.PresentationParameters;
             SurfaceFormat format = pp.BackBufferFormat;
-            texture = new ResolveTexture2D(GraphicsDevice, 1280, 720, 1, format);
+            texture = new ResolveTexture2D(GraphicsDevice, Config.ScreenWidth, Config.ScreenHeight, 1, format);
 
             base.Initialize();
         }
@@ -699,11 +699,11 @@ namespace ChristTree
                                     if (action == PlayerUI.UI_ACTIONS.REMOVE_OBJECT)
                                     {
                                         //teraz zdejmujemy lampke lub bombke
-                                        TheTree.GlassBall spot3 = e.getHotSpot();
-                                        makeExplosion(spot3);
-                                        spot3.IsHanging = false;
-                                        spot3.Parent.spring.addAdditionalMass(-spot3.Weight);
-                                        spot3.Weight = 0;
+                                        TheTree.GlassBall removedSpot = e.getHotSpot();
+                                        makeExplosion(removedSpot);
+                                        removedSpot.IsHanging = false;
+                                        removedSpot.Parent.spring.addAdditionalMass(-removedSpot.Weight);
+                                        removedSpot.Weight = 0;
                                         //zakoncz zdejmowanie bombki lub lampki                        
                                     }
                             }
@@ -1028,7 +1028,7 @@ namespace ChristTree
             {
                 if (MenuStrings[(int)MenuEntry] == "")
                 {
-                    if (MenuStrings[(int)0] != "")
+                    if (MenuStrings[(int)MENU_ENTRY.RESUME] != "")
                     {
                         MenuEntry = MENU_ENTRY.RESUME;
                     }
@@ -1153,7 +1153,7 @@ namespace ChristTree
                     }
                     else
                     {
-                        GraphicsDevice.Clear(new Color(0, 0, 0));
+                        GraphicsDevice.Clear(Color.Black);
 
                         skyBox.DrawCube(gameTime, camera.View, camera.Projection, camera.Position);
 
@@ -1203,7 +1203,7 @@ namespace ChristTree
                                 }
                                 else
                                 {
-                                    c.A = (byte)MathHelper.Lerp(0, 255, ((float)showTimeLeftRadio * 2) / SHOW_TIME_RADIO);
+                                    c.A = (byte)MathHelper.Lerp(0, 255, (showTimeLeftRadio * 2) / SHOW_TIME_RADIO);
                                 }
                                 String s = radio[radioChannel];
                                 if (radioChannel == 1)
@@ -1226,7 +1226,7 @@ namespace ChristTree
                                 }
                                 else
                                 {
-                                    c.A = (byte)MathHelper.Lerp(0, 255, ((float)currentInformationTimeLeft * 2) / currentInformationPlayTime);
+                                    c.A = (byte)MathHelper.Lerp(0, 255, (currentInformationTimeLeft * 2) / currentInformationPlayTime);
 
                                 }
                                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
@@ -1243,7 +1243,7 @@ namespace ChristTree
                             GraphicsDevice.ResolveBackBuffer(texture);
                             GraphicsDevice.Clear(Color.Black);
                             spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-                            spriteBatch.Draw(texture, new Vector2(0, 0), fadeBkgMenu);
+                            spriteBatch.Draw(texture, Vector2.Zero, fadeBkgMenu);
                             spriteBatch.End();
                         }
 
@@ -1331,7 +1331,7 @@ namespace ChristTree
 
             if (GameState == GAME_STATE.PLAY)
             {
-                MenuStrings[0] = menuStringResume;
+                MenuStrings[(int)MENU_ENTRY.RESUME] = menuStringResume;
             }
 
             if (GameState == GAME_STATE.PLAY)
@@ -1339,7 +1339,7 @@ namespace ChristTree
                 firstMenu = false;
             }
 
-            MenuStrings[7] = Guide.IsTrialMode ? menuStringBuy : "";
+            MenuStrings[(int)MENU_ENTRY.BUY] = Guide.IsTrialMode ? menuStringBuy : "";
             
 
             if (MenuStrings[(int)MenuEntry] == "")
@@ -1552,8 +1552,8 @@ namespace ChristTree
             s = s.Replace('\u00a0', ',');
 
             Vector2 origin = font.MeasureString(s);
-            spriteBatch.DrawString(font, s, pos, Color.Black, 0, new Vector2(0,0), scale, SpriteEffects.None, 0);
-            spriteBatch.DrawString(font, s, pos + new Vector2(-2, -2), c, 0, new Vector2(0, 0), scale, SpriteEffects.None, 0);
+            spriteBatch.DrawString(font, s, pos, Color.Black, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+            spriteBatch.DrawString(font, s, pos + new Vector2(-2, -2), c, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
         }
         /*
          * 
@@ -1588,7 +1588,7 @@ namespace ChristTree
             s = s.Replace('\u00a0', ',');
 
             Vector2 origin = traceFont.MeasureString(s);
-            spriteBatch.DrawString(traceFont, s, pos, Color.White, 0, new Vector2(0, 0), 0.3f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(traceFont, s, pos, Color.White, 0, Vector2.Zero, 0.3f, SpriteEffects.None, 0);
             return (int)origin.Y;
         }
 
