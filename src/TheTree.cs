@@ -287,73 +287,65 @@ namespace ChristTree
             switch (dir)
             {
                 case 1: //right
-                    GlassBall tmp1 = null;
                     if ((spot.Parent.Index == ((lvl * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL) - 1)) && spot.Index == 2)
                     {
-                        tmp1 = branches[lvl * BRANCHES_PER_LEVEL].lights[0];
+                        ret = branches[lvl * BRANCHES_PER_LEVEL].lights[0];
                     }
                     else if (spot.Index == 2)
                     {
-                        tmp1 = branches[br_ind + 1].lights[0];
+                        ret = branches[br_ind + 1].lights[0];
                     }
                     else
                     {
-                        tmp1 = branches[br_ind].lights[spot.Index + 1];
+                        ret = branches[br_ind].lights[spot.Index + 1];
                     }
-                    ret = tmp1;
                     break;
 
                 case 0: //left
-                    GlassBall tmp2 = null;
                     if ((spot.Parent.Index == lvl * BRANCHES_PER_LEVEL) && spot.Index == 0)
                     {
-                        tmp2 = branches[lvl * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL - 1].lights[2];
+                        ret = branches[lvl * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL - 1].lights[2];
                     }
                     else if (spot.Index == 0)
                     {
-                        tmp2 = branches[br_ind - 1].lights[2];
+                        ret = branches[br_ind - 1].lights[2];
                     }
                     else
                     {
-                        tmp2 = branches[br_ind].lights[spot.Index - 1];
+                        ret = branches[br_ind].lights[spot.Index - 1];
                     }
-                    ret = tmp2;
                     break;
 
                 case 2: //up
-                    GlassBall tmp3 = null;
-                    float dist3 = 1000;
+                    float minDistanceUp = 1000;
                     for (int i = (lvl + 1) * BRANCHES_PER_LEVEL; i < (lvl + 1) * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL; i++)
                     {
                         for (int j = 0; j < 3; j++)
                         {
                             float d = Vector3.Distance(spot.WorldPosition, branches[i].lights[j].WorldPosition);
-                            if (d < dist3)
+                            if (d < minDistanceUp)
                             {
-                                dist3 = d;
-                                tmp3 = branches[i].lights[j];
+                                minDistanceUp = d;
+                                ret = branches[i].lights[j];
                             }
                         }
                     }
-                    ret = tmp3;
                     break;
 
                 case 3: //down
-                    GlassBall tmp4 = null;
-                    float dist4 = 1000;
+                    float minDistanceDown = 1000;
                     for (int i = ((lvl - 1) * BRANCHES_PER_LEVEL); i < ((lvl - 1) * BRANCHES_PER_LEVEL) + BRANCHES_PER_LEVEL; i++)
                     {
                         for (int j = 0; j < 3; j++)
                         {
                             float d = Vector3.Distance(spot.WorldPosition, branches[i].lights[j].WorldPosition);
-                            if (d < dist4)
+                            if (d < minDistanceDown)
                             {
-                                dist4 = d;
-                                tmp4 = branches[i].lights[j];
+                                minDistanceDown = d;
+                                ret = branches[i].lights[j];
                             }
                         }
                     }
-                    ret = tmp4;
                     break;
             }
             return ret;
@@ -371,73 +363,65 @@ namespace ChristTree
             switch (dir)
             {
                 case 1: //right
-                    GlassBall tmp1 = null;
                     if ((spot.Parent.Index == ((lvl * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL) - 1)) && spot.Index == 2)
                     {
-                        tmp1 = branches[lvl * BRANCHES_PER_LEVEL].glassBalls[0];
+                        ret = branches[lvl * BRANCHES_PER_LEVEL].glassBalls[0];
                     }
                     else if (spot.Index == 2)
                     {
-                        tmp1 = branches[br_ind + 1].glassBalls[0];
+                        ret = branches[br_ind + 1].glassBalls[0];
                     }
                     else
                     {
-                        tmp1 = branches[br_ind].glassBalls[spot.Index + 1];
+                        ret = branches[br_ind].glassBalls[spot.Index + 1];
                     }
-                    ret = tmp1;
                     break;
 
                 case 0: //left
-                    GlassBall tmp2 = null;
                     if ((spot.Parent.Index == lvl * BRANCHES_PER_LEVEL) && spot.Index == 0)
                     {
-                        tmp2 = branches[lvl * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL - 1].glassBalls[2];
+                        ret = branches[lvl * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL - 1].glassBalls[2];
                     }
                     else if (spot.Index == 0)
                     {
-                        tmp2 = branches[br_ind - 1].glassBalls[2];
+                        ret = branches[br_ind - 1].glassBalls[2];
                     }
                     else
                     {
-                        tmp2 = branches[br_ind].glassBalls[spot.Index - 1];
+                        ret = branches[br_ind].glassBalls[spot.Index - 1];
                     }
-                    ret = tmp2;
                     break;
 
                 case 2: //up
-                    GlassBall tmp3 = null;
-                    float dist3 = 1000;
+                    float minDistanceUp = 1000;
                     for (int i = (lvl + 1) * BRANCHES_PER_LEVEL; i < (lvl + 1) * BRANCHES_PER_LEVEL + BRANCHES_PER_LEVEL; i++)
                     {
                         for(int j = 0; j < 3; j++)
                         {
                             float d = Vector3.Distance(spot.WorldPosition, branches[i].glassBalls[j].WorldPosition);
-                            if (d < dist3)
+                            if (d < minDistanceUp)
                             {
-                                dist3 = d;
-                                tmp3 = branches[i].glassBalls[j];
+                                minDistanceUp = d;
+                                ret = branches[i].glassBalls[j];
                             }
                         }
                     }
-                    ret = tmp3;
                     break;
 
                 case 3: //down
-                    GlassBall tmp4 = null;
-                    float dist4 = 1000;
+                    float minDistanceDown = 1000;
                     for (int i = ((lvl - 1) * BRANCHES_PER_LEVEL); i < ((lvl - 1) * BRANCHES_PER_LEVEL) + BRANCHES_PER_LEVEL; i++)
                     {
                         for (int j = 0; j < 3; j++)
                         {
                             float d = Vector3.Distance(spot.WorldPosition, branches[i].glassBalls[j].WorldPosition);
-                            if (d < dist4)
+                            if (d < minDistanceDown)
                             {
-                                dist4 = d;
-                                tmp4 = branches[i].glassBalls[j];
+                                minDistanceDown = d;
+                                ret = branches[i].glassBalls[j];
                             }
                         }
                     }
-                    ret = tmp4;
                     break;
             }
             return ret;
@@ -517,7 +501,7 @@ namespace ChristTree
                     angle = rnd.Next(90);
                 }
                 prevAngle = angle;
-                for (int branchIndex = 0; branchIndex < 4; branchIndex++)
+                for (int branchIndex = 0; branchIndex < BRANCHES_PER_LEVEL; branchIndex++)
                 {
                     
                     levelMatrix = Matrix.CreateTranslation(new Vector3(0.0f, 5.5f + ((float)rnd.NextDouble() * scale * 3.7f + (4.9f - (0.1f * levelIndex)) * levelIndex), 0));
@@ -526,7 +510,7 @@ namespace ChristTree
                     branches[index].Name = "Branch0" + index;
                     branches[index].Index = index;
                     if (branches[index].spring == null) branches[index].spring = new Spring();
-                    branches[index].spring.setParameters(1.3f + (float)(levelIndex) * 0.05f, 1.0f, 0.01f);
+                    branches[index].spring.setParameters(1.3f + levelIndex * 0.05f, 1.0f, 0.01f);
                     branches[index].spring.setMass(3.0f);
                     branches[index].displacement = Matrix.CreateFromYawPitchRoll(0, -branches[branchIndex].spring.X, 0);
                     branches[index].BallsWeight = 0;
@@ -537,14 +521,14 @@ namespace ChristTree
                     if (branches[index].lights == null) branches[index].lights = new GlassBall[3];
                     //set glass balls
 
-                    string ss = "0" + (branchIndex + 1);
+                    string namePrefix = "0" + (branchIndex + 1);
 
                     for (int glassIndex = 0; glassIndex < 3; glassIndex++)
                     {
                         
                         if (branches[index].glassBalls[glassIndex] == null) branches[index].glassBalls[glassIndex] = new GlassBall();
                         branches[index].glassBalls[glassIndex].Index = glassIndex;
-                        branches[index].glassBalls[glassIndex].Name = ss + glassIndex;
+                        branches[index].glassBalls[glassIndex].Name = namePrefix + glassIndex;
                         branches[index].glassBalls[glassIndex].PositionMatrix = createNewMatrix(boneTransforms[treeSpot[glassIndex].ParentBone.Index], angle, scale, maxscale, levelMatrix);
                         branches[index].glassBalls[glassIndex].IsHanging = generateDecoration;
                         branches[index].glassBalls[glassIndex].BallColor = colorMatch.getRandomColor();
@@ -570,7 +554,7 @@ namespace ChristTree
                         
                         if (branches[index].lights[lightIndex] == null) branches[index].lights[lightIndex] = new GlassBall();
                         branches[index].lights[lightIndex].Index = lightIndex;
-                        branches[index].lights[lightIndex].Name = ss + lightIndex + "L";
+                        branches[index].lights[lightIndex].Name = namePrefix + lightIndex + "L";
                         
                         branches[index].lights[lightIndex].PositionMatrix = createNewMatrix(boneTransforms[treeLight[lightIndex].ParentBone.Index], angle, scale, maxscale, levelMatrix);
                         branches[index].lights[lightIndex].IsHanging = generateDecoration;
@@ -586,7 +570,7 @@ namespace ChristTree
                         branches[index].lights[lightIndex].Selected = false;
                         branches[index].lights[lightIndex].WorldPosition = (Matrix.CreateTranslation(treeLight[lightIndex].BoundingSphere.Center) * branches[index].lights[lightIndex].PositionMatrix).Translation;
                         branches[index].lights[lightIndex].displacement = Matrix.CreateFromYawPitchRoll(0, -branches[index].lights[lightIndex].spring.X, 0);
-                        branches[index].lights[lightIndex].type = (DecorationType)(5 + rnd.Next(3));
+                        branches[index].lights[lightIndex].type = (DecorationType)((int)DecorationType.LIGHT + rnd.Next(3));
                         branches[index].lights[lightIndex].IsOn = true;
                         branches[index].lights[lightIndex].isLight = true;
                         branches[index].lights[lightIndex].Direction = Vector3.Transform(treeLight[lightIndex].BoundingSphere.Center, branches[index].lights[lightIndex].PositionMatrix);
@@ -663,9 +647,8 @@ namespace ChristTree
             generateNewTree(true);
         }
 
-        public void ShakeBranch(Branch branch, float force)
+        public void ShakeBranch(Branch b, float force)
         {
-            Branch b = branch;
             b.spring.addForce(force * 5);
             for (int i = 0; i < b.glassBalls.Length; i++)
             {
@@ -679,8 +662,7 @@ namespace ChristTree
 
         private void addGlassBall(GlassBall spot, float mass, Color c, float scale, DecorationType type)
         {
-            float f = mass;
-            f = (float)(rnd.NextDouble() * (f * 2)) - f;
+            float f = (float)(rnd.NextDouble() * (mass * 2)) - mass;
             spot.IsHanging = true;
             spot.Parent.spring.addAdditionalMass(-spot.Weight);
             spot.Weight = mass;
@@ -701,8 +683,7 @@ namespace ChristTree
 
         private void addLight(GlassBall spot, float mass, Color c, float scale, DecorationType type)
         {
-            float f = mass;
-            f = (float)(rnd.NextDouble() * (f * 2)) - f;
+            float f = (float)(rnd.NextDouble() * (mass * 2)) - mass;
             spot.IsHanging = true;
             spot.Parent.spring.addAdditionalMass(-spot.Weight);
             spot.Weight = mass;
@@ -779,10 +760,10 @@ namespace ChristTree
             part.StreamOffset, part.VertexStride);
             device.Indices = treeMain.IndexBuffer;
             furEffect.Parameters["World"].SetValue(Matrix.Identity);
-            furEffect.Parameters["Rotation"].SetValue(new Vector3(0, 0, 0));
+            furEffect.Parameters["Rotation"].SetValue(Vector3.Zero);
             for (int i = 0; i < nrOfLayers / 3f; i++)
             {
-                furEffect.Parameters["CurrentLayer"].SetValue((float)i / (float)nrOfLayers);
+                furEffect.Parameters["CurrentLayer"].SetValue((float)i / nrOfLayers);
                 furEffect.CommitChanges();
                 furEffect.CurrentTechnique.Passes[0].Begin();
                 device.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
@@ -830,7 +811,7 @@ namespace ChristTree
 
                 for (int p = 0; p < nrOfLayers; p++)
                 {
-                    furEffect.Parameters["CurrentLayer"].SetValue((float)p / (float)nrOfLayers);
+                    furEffect.Parameters["CurrentLayer"].SetValue((float)p / nrOfLayers);
                     furEffect.CommitChanges();
                     device.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                 }
@@ -923,7 +904,7 @@ namespace ChristTree
                             effect.World = b.displacement * b.lights[j].PositionMatrix;
                             effect.View = view;
                             effect.Projection = projection;
-                            effect.DiffuseColor = Color.Yellow.ToVector3(); ;
+                            effect.DiffuseColor = Color.Yellow.ToVector3();
                             treeLight[j].Draw();
                         }
                     }
@@ -982,7 +963,7 @@ namespace ChristTree
             glassBallEffect.Parameters["View"].SetValue(view);
             glassBallEffect.Parameters["Projection"].SetValue(projection);
             glassBallEffect.Parameters["cubeMap"].SetValue(cubeMap);
-            glassBallEffect.Parameters["EyePosition"].SetValue(new Vector3(0, 0, 0));
+            glassBallEffect.Parameters["EyePosition"].SetValue(Vector3.Zero);
             glassBallEffect.Parameters["SmallLightCount"].SetValue(0);
 
             ModelMesh starMesh = topStar.Meshes[0];
@@ -990,10 +971,8 @@ namespace ChristTree
             for (int i = 0; i < glassBallEffect.CurrentTechnique.Passes.Count; i++)
             {
                 glassBallEffect.Parameters["tint"].SetValue(Color.White.ToVector4());
-                glassBallEffect.Parameters["Scale"].SetValue(new Vector3(1f, 1f, 1f));
-                Vector3 point = camPosition * new Vector3(1f, 1f, 1f);
-
-                glassBallEffect.Parameters["EyePosition"].SetValue(point);
+                glassBallEffect.Parameters["Scale"].SetValue(Vector3.One);
+                glassBallEffect.Parameters["EyePosition"].SetValue(camPosition);
                 glassBallEffect.Parameters["World"].SetValue(topStar.Bones[starMesh.ParentBone.Index].Transform);
                 glassBallEffect.Parameters["Texture"].SetValue(topStarTexture);
                 starMesh.MeshParts[0].Effect = glassBallEffect;
@@ -1011,8 +990,7 @@ namespace ChristTree
             glassBallEffect.Parameters["Projection"].SetValue(projection);
             glassBallEffect.Parameters["cubeMap"].SetValue(cubeMap);
             glassBallEffect.Parameters["Texture"].SetValue(glassBallTexture);
-            Vector3 cp = camPosition * new Vector3(1f, 1f, 1f);
-            glassBallEffect.Parameters["EyePosition"].SetValue(cp);
+            glassBallEffect.Parameters["EyePosition"].SetValue(camPosition);
 
             glassBallEffect.Begin();
             for (int i = 0; i < decorations.Length; i++)
@@ -1053,11 +1031,11 @@ namespace ChristTree
                             glassBallEffect.Parameters["SmallLightCount"].SetValue(nrOfLights);
                             glassBallEffect.Parameters["SmallLightColor"].SetValue(lightsColors);
                             glassBallEffect.Parameters["SmallLightPosition"].SetValue(lightsPositions);
-                            TheTree.GlassBall spot1 = branches[j].glassBalls[k];
-                            glassBallEffect.Parameters["tint"].SetValue(spot1.BallColor.ToVector4());
-                            glassBallEffect.Parameters["Scale"].SetValue(new Vector3(spot1.Scale, spot1.Scale, spot1.Scale));
-                            glassBallEffect.Parameters["World"].SetValue(Matrix.CreateTranslation(spot1.hotSpot.Center) * 
-                                branches[j].displacement * spot1.displacement * spot1.PositionMatrix * decorations[i].bone);
+                            TheTree.GlassBall ball = branches[j].glassBalls[k];
+                            glassBallEffect.Parameters["tint"].SetValue(ball.BallColor.ToVector4());
+                            glassBallEffect.Parameters["Scale"].SetValue(new Vector3(ball.Scale, ball.Scale, ball.Scale));
+                            glassBallEffect.Parameters["World"].SetValue(Matrix.CreateTranslation(ball.hotSpot.Center) * 
+                                branches[j].displacement * ball.displacement * ball.PositionMatrix * decorations[i].bone);
                             glassBallEffect.CommitChanges();
                             glassBallEffect.CurrentTechnique.Passes[0].Begin();
                             device.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
@@ -1098,7 +1076,7 @@ namespace ChristTree
             flipFlopTime -= (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             int i = 0;
-            int cc = 0;
+            int flipFlopCount = 0;
             Vector3 p = Vector3.Zero;
             Vector3 center;
 
@@ -1146,7 +1124,7 @@ namespace ChristTree
                                 {
                                     spot.IsOn = flipFlopFlag;
                                     flipFlopFlag = !flipFlopFlag;
-                                    cc++;
+                                    flipFlopCount++;
                                 }
                             }
                         }
@@ -1161,7 +1139,7 @@ namespace ChristTree
             }
             if (flipFlopTime < 0)
             {
-                if (cc % 2 == 0)
+                if (flipFlopCount % 2 == 0)
                     flipFlopFlag = !flipFlopFlag;
                 flipFlopTime = FLIP_FLOP_TIME;
             }
