@@ -266,7 +266,7 @@ namespace ChristTree
             buttonRect = new Rectangle(0, 0, ButtonA.Width, ButtonA.Height);
             buttonBRect = new Rectangle(0, 0, ButtonRB.Width, ButtonRB.Height);
             buttonTRect = new Rectangle(0, 0, ButtonRT.Width, ButtonRT.Height);
-            buttonScale = (float)cursorSize / (float)ButtonA.Width;
+            buttonScale = (float)cursorSize / ButtonA.Width;
             buttonOrigin = new Vector2(ButtonA.Width / 2, ButtonA.Height / 2);
             buttonBOrigin = new Vector2(ButtonRB.Width / 2, ButtonRB.Width / 2);
             buttonTOrigin = new Vector2(ButtonRT.Width / 2, ButtonRT.Width / 2);
@@ -338,7 +338,7 @@ namespace ChristTree
                 {
                     if (hotSpot.isLight)
                     {
-                        decorationType = (TheTree.DecorationType)(rnd.Next(3)+5);
+                        decorationType = (TheTree.DecorationType)(rnd.Next(3) + (int)TheTree.DecorationType.LIGHT);
                         decorationColor = colorMatch.getRandomColor();
                         decorationScale = (float)rnd.NextDouble()*0.9f + 0.1f;
                         colorIndex = colorMatch.getIndex(decorationColor);
@@ -369,7 +369,7 @@ namespace ChristTree
                 {
                     if (hotSpot.isLight)
                     {
-                        decorationType = (TheTree.DecorationType)(rnd.Next(3)+5);
+                        decorationType = (TheTree.DecorationType)(rnd.Next(3) + (int)TheTree.DecorationType.LIGHT);
                         decorationColor = colorMatch.getRandomColor();
                         decorationScale = (float)rnd.NextDouble()*0.9f + 0.1f;
                         colorIndex = colorMatch.getIndex(decorationColor);
@@ -456,7 +456,7 @@ namespace ChristTree
 
                     }
 
-                    if (!hotSpot.isLight && (int)decorationType > 4)
+                    if (!hotSpot.isLight && decorationType > TheTree.DecorationType.STAR)
                         decorationType = TheTree.DecorationType.BALL;
                 }
                 else if (hotSpot.isLight)
@@ -565,9 +565,9 @@ namespace ChristTree
 
                     oryginalDecoration.Name = hotSpot.Name;
 
-                    if (hotSpot.isLight && (int)decorationType<5)
+                    if (hotSpot.isLight && decorationType < TheTree.DecorationType.LIGHT)
                         decorationType = TheTree.DecorationType.LIGHT;
-                    if (!hotSpot.isLight && (int)decorationType > 4)
+                    if (!hotSpot.isLight && decorationType > TheTree.DecorationType.STAR)
                         decorationType = TheTree.DecorationType.BALL;
 
                 }
@@ -667,7 +667,7 @@ namespace ChristTree
 
                 // text
                 Vector2 moveX = Vector2.Zero;
-                moveX.X = (float)buttonOrigin.X / 2f + 6;
+                moveX.X = buttonOrigin.X / 2f + 6;
                 float scale = 0.5f;
                 
                 if(!hotSpot.IsHanging)
@@ -677,7 +677,7 @@ namespace ChristTree
                 else
                     print(position2D + ButtonAPos + moveX, "Hang random", Color.WhiteSmoke, scale, Align.LEFT);
 
-                moveX.X = (float)buttonOrigin.X / 2f + 6;
+                moveX.X = buttonOrigin.X / 2f + 6;
                 if (uiState == UI_STATE.SELECT_PROPERTIES && hotSpot.IsHanging && !isChanged)
                     print(position2D + ButtonBPos + moveX, "Remove", Color.WhiteSmoke, scale, Align.LEFT);
                 else if (uiState == UI_STATE.SELECT_PROPERTIES && hotSpot.IsHanging && isChanged)
@@ -686,20 +686,20 @@ namespace ChristTree
                                 
                 if (hotSpot.IsHanging)
                 {
-                    moveX.X = -(float)buttonOrigin.X / 2f - 6;
+                    moveX.X = -buttonOrigin.X / 2f - 6;
                     print(position2D + ButtonXPos + moveX, "Copy current", Color.WhiteSmoke, scale, Align.RIGHT);
                 }
                 else if (hasCopy)
                 {
-                    moveX.X = -(float)buttonOrigin.X / 2f - 6;
+                    moveX.X = -buttonOrigin.X / 2f - 6;
                     print(position2D + ButtonXPos + moveX, "Hang copied", Color.WhiteSmoke, scale, Align.RIGHT);
                 }
                 else
                 {
-                    moveX.X = -(float)buttonOrigin.X/2f-6;
+                    moveX.X = -buttonOrigin.X/2f-6;
                     print(position2D + ButtonXPos + moveX, "No Copy", Color.WhiteSmoke, scale, Align.RIGHT);
                 }
-                moveX.X = -(float)buttonOrigin.X/2f-6;
+                moveX.X = -buttonOrigin.X/2f-6;
                 print(position2D + ButtonYPos + moveX, "Type (" + TheTree.DecorationNames[(int)decorationType] + ")", Color.WhiteSmoke, scale, Align.RIGHT);
             }
 
@@ -747,7 +747,7 @@ namespace ChristTree
                 spriteBatch.End();
                 c = Color.WhiteSmoke;
                 if (secondsVisible < 0)
-                    c.A = (byte)60;
+                    c.A = 60;
 
                 spriteBatch.BeginFont();
                 print(new Vector2(topLeft.X + 32, topLeft.Y + 32), "Pad #" + ((int)PlyIndx + 1), c, 0.5f, Align.CENTER);
@@ -755,7 +755,7 @@ namespace ChristTree
                 
                 c = Color.White;
                 if (secondsVisible < 0)
-                    c.A = (byte)60;
+                    c.A = 60;
 
                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
                 if (gamer != null && gamerPicture != null)
@@ -783,10 +783,10 @@ namespace ChristTree
             for (int i = colorIndex - 5; i < colorIndex + 5; i++)
                 if (i >= 0 && i <= colorMatch.getMaxIndex)
                 {
-                    float layer = (1f - ((float)Math.Abs(i - colorIndex)) * 0.15f);
-                    float scale = 1f - ((float)Math.Abs(i - colorIndex)) * 0.05f;
+                    float layer = (1f - Math.Abs(i - colorIndex) * 0.15f);
+                    float scale = 1f - Math.Abs(i - colorIndex) * 0.05f;
                     if (i - colorIndex != 0)
-                        offset.X = 200f * ((float)(i - colorIndex) / (float)cursorSize);
+                        offset.X = 200f * ((float)(i - colorIndex) / cursorSize);
                     else
                         offset.X = 0;
                     offset.Y = 0;
@@ -812,7 +812,7 @@ namespace ChristTree
             effect.View = view;
             effect.Projection = projection;
             effect.World = position;
-            effect.DiffuseColor = new Vector3((float)col.R/255f, (float)col.G/255f, (float)col.B/255f);
+            effect.DiffuseColor = new Vector3(col.R/255f, col.G/255f, col.B/255f);
             effect.EnableDefaultLighting();
             mesh.Draw();
 
