@@ -80,7 +80,7 @@ namespace ChristTree
 
             public float GetVolume()
             {
-                return MathHelper.Lerp(SourceVolume, TargetVolume, (float)_time.Ticks / (float)_duration.Ticks);
+                return MathHelper.Lerp(SourceVolume, TargetVolume, (float)_time.Ticks / _duration.Ticks);
             }
         }
 
@@ -111,18 +111,18 @@ namespace ChristTree
             {
                 if (_songs.Count() > 1)
                 {
-                    string firstTime="";
+                    string firstSong="";
                     bool found=false;
-                    string foundObj="";
+                    string nextSong="";
 
                     foreach (string key in _songs.Keys)
                     {
-                        if (firstTime == "")
-                            firstTime = key;
+                        if (firstSong == "")
+                            firstSong = key;
 
                         if (found == true)
                         {
-                            foundObj = key;
+                            nextSong = key;
                             break;
                         }
 
@@ -131,12 +131,12 @@ namespace ChristTree
                     }
 
 
-                    if (found && foundObj == "")
+                    if (found && nextSong == "")
                     {
-                        foundObj = firstTime;
+                        nextSong = firstSong;
                     }
 
-                    PlaySong(foundObj, false, true);
+                    PlaySong(nextSong, false, true);
                 }
             }
         }

@@ -138,9 +138,9 @@ namespace ChristTree
             if (cameraType == CAMERA_TYPE.MANUAL)
                 ControllerHandle(gameTime);
             else if (cameraType == CAMERA_TYPE.AUTO)
-                   cameraRotation -= (float)gameTime.ElapsedGameTime.Milliseconds * 0.1f * 0.05f;
+                   cameraRotation -= gameTime.ElapsedGameTime.Milliseconds * 0.1f * 0.05f;
 
-            view = Matrix.CreateTranslation(new Vector3(0, 0, 0)) *
+            view = Matrix.CreateTranslation(Vector3.Zero) *
                    Matrix.CreateRotationY(MathHelper.ToRadians(cameraRotation)) *
                    Matrix.CreateRotationX(MathHelper.ToRadians(cameraArc)) *
                    Matrix.CreateLookAt(new Vector3(0, 15, -cameraDistance), new Vector3(0, 15, 0), Vector3.Up);
@@ -148,10 +148,10 @@ namespace ChristTree
             position = Vector3.Transform(Vector3.Zero, Matrix.Invert(view));
 
             float aspectRatio =
-                (float)Game.Window.ClientBounds.Width / (float)Game.Window.ClientBounds.Height;
+                (float)Game.Window.ClientBounds.Width / Game.Window.ClientBounds.Height;
 
             projection =
-                Matrix.CreatePerspectiveFieldOfView( (float)MathHelper.ToRadians(60f), aspectRatio, 1f, 3000f);
+                Matrix.CreatePerspectiveFieldOfView( MathHelper.ToRadians(60f), aspectRatio, 1f, 3000f);
             base.Update(gameTime);
         }
     }

@@ -60,7 +60,7 @@ namespace ChristTree
         public Color getRandomColor()
         {
 
-            return colorTable[(int)rnd.Next(colorTable.Length)];
+            return colorTable[rnd.Next(colorTable.Length)];
         }
         
     }

@@ -33,14 +33,12 @@ namespace ChristTree
         {
             percent = percent / 100;
 
-            var AspectRatio = 1f;
-            Config.AspectRatio = AspectRatio;
+            AspectRatio = 1f;
 
-            var offset = percent;
             var offsetAdjusted = percent / AspectRatio;
 
 
-            var horizontalBorder = (int)(ScreenWidth * offset);
+            var horizontalBorder = (int)(ScreenWidth * percent);
             var verticalBorder = (int)(ScreenHeight * offsetAdjusted);
 
             SafeAreaLeft = horizontalBorder;

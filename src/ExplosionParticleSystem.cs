@@ -34,9 +34,9 @@ namespace ChristTree
             settings.EndVelocity = 0;
 
             settings.MinColor = Color.White;
-            settings.MinColor.A = (byte)200;
+            settings.MinColor.A = 200;
             settings.MaxColor =  Color.White;
-            settings.MaxColor.A = (byte)0;
+            settings.MaxColor.A = 0;
 
             settings.MinRotateSpeed = 0;
             settings.MaxRotateSpeed = 0;

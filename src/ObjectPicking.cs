@@ -21,13 +21,9 @@ namespace ChristTree
         public static string PickObject(Vector2 cursorPosition, Model model, Matrix modelTransform, Matrix[] bones,
             Matrix view, Matrix projection, string _meshName)
         {
-            Ray cursorRay;
+            Ray cursorRay = CalculateCursorRay(cursorPosition, projection, view);
 
-            cursorRay = CalculateCursorRay(cursorPosition, projection, view);
-
-            string selectedMesh = RayIntersectsModel(cursorRay, model, modelTransform, bones, _meshName);
-
-            return selectedMesh;
+            return RayIntersectsModel(cursorRay, model, modelTransform, bones, _meshName);
         }
 
 

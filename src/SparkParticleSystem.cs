@@ -36,9 +36,9 @@ namespace ChristTree
             settings.Gravity = new Vector3(0, -0.1f, 0);
 
             settings.MinColor = Color.Gray;
-            settings.MinColor.A = (byte)250;
+            settings.MinColor.A = 250;
             settings.MaxColor = Color.DarkGray;
-            settings.MaxColor.A = (byte)0;
+            settings.MaxColor.A = 0;
 
             settings.MinRotateSpeed = 0;
             settings.MaxRotateSpeed = 0;
