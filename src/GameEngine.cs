@@ -592,13 +592,13 @@ namespace ChristTree
 
                             if (spot == null)
                             {
-                                e.setHotspot(Tree.Branches[ji * 4].glassBalls[1]);
+                                e.setHotspot(Tree.Branches[ji * TheTree.BRANCHES_PER_LEVEL].glassBalls[1]);
                             }
                             else
                                 if (spot.isLight == false)
                                 {
                                     playerUI[ji].setHotspot(null);
-                                    spot = (TheTree.GlassBall)spot.Parent.lights[spot.Index];
+                                    spot = spot.Parent.lights[spot.Index];
                                     while (spot.Selected)
                                     {
                                         spot = spot.nextSpotRight;
@@ -613,7 +613,7 @@ namespace ChristTree
                                 else
                                 {
                                     playerUI[ji].setHotspot(null);
-                                    spot = (TheTree.GlassBall)spot.Parent.glassBalls[spot.Index];
+                                    spot = spot.Parent.glassBalls[spot.Index];
                                     while (spot.Selected)
                                     {
                                         spot = spot.nextSpotRight;
