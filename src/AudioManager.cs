@@ -131,7 +131,7 @@ namespace ChristTree
                     }
 
 
-                    if (found && nextSong == "")
+                    if (nextSong == "")
                     {
                         nextSong = firstSong;
                     }
@@ -153,6 +153,7 @@ namespace ChristTree
             _contentSound = new ContentManager(game.Content.ServiceProvider, contentFolderSound);
             _contentMusic = new ContentManager(game.Content.ServiceProvider, contentFolderMusic);
 
+            MediaPlayer.ActiveSongChanged += MediaPlayer_ActiveSongChanged;
         }
 
         #endregion
@@ -245,6 +246,7 @@ namespace ChristTree
             _contentMusic.Unload();
             _songs.Clear();
             _currentSong = null;
+            CurrentSong = null;
         }
 
         #endregion
@@ -420,14 +422,14 @@ namespace ChristTree
                 {
                     _playingSounds[index] = soundEffect.CreateInstance();
 
-                    if (!Enabled)
-                        _playingSounds[index].Pause();
-
                     _playingSounds[index].Volume = volume;
                     _playingSounds[index].Pitch = pitch;
                     _playingSounds[index].Pan = pan;
                     _playingSounds[index].IsLooped = loop;
                     _playingSounds[index].Play(); // note that playing a looped sound is infinite
+
+                    if (!Enabled)
+                        _playingSounds[index].Pause();
 
                     return _playingSounds[index];
                 }

@@ -110,6 +110,12 @@ namespace ChristTree.Tests
             using (Session s = new Session().Wait(0.02))
             {
                 AudioManager audio = s.Get<AudioManager>("soundManager");
+                // music unloaded and the same song loaded again plays again
+                audio.LoadSong("Silent Night", true);
+                audio.UnloadContentMusic();
+                audio.LoadSong("Silent Night", true);
+                Assert.Equal(2, s.Output.Split("(song: Silent Night)").Length - 1);
+
                 audio.LoadAlbum(new[] { "Silent Night", "We Wish You" }, false);
                 audio.PlaySong("We Wish You");
                 Assert.Contains("(song: We Wish You)", s.Output);
@@ -131,6 +137,10 @@ namespace ChristTree.Tests
                 Assert.Equal(SoundState.Paused, sound.State);
                 audio.ResumeSound();
                 Assert.Equal(SoundState.Playing, sound.State);
+
+                // a disabled manager starts its sounds paused
+                audio.Enabled = false;
+                Assert.Equal(SoundState.Paused, audio.PlaySound("bottle").State);
             }
         }
 

@@ -317,15 +317,22 @@ namespace ChristTree.Tests
 
         // AudioManager
 
-        [Fact]
-        public void AnAlbumMovesOnToTheNextSongWhenOneEndsAndWrapsAround()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnAlbumMovesOnToTheNextSongWhenOneEndsAndWrapsAround(bool ownContentFolders)
         {
             using (Session s = new Session().Wait(0.02))
             {
-                s.Get<AudioManager>("soundManager").LoadAlbum(new[] { "Silent Night", "We Wish You", "Oh Holy Night" }, true);
+                string folder = s.Game.Content.RootDirectory;
+                AudioManager audio = ownContentFolders ? new AudioManager(s.Game, folder, folder) : s.Get<AudioManager>("soundManager");
+                audio.LoadAlbum(new[] { "Silent Night", "We Wish You", "Oh Holy Night" }, true);
                 s.Wait(9.1);
+                // a new album loaded while a song plays starts from its first song when that one ends
+                audio.LoadAlbum(new[] { "Jingle Bells", "Deck the Halls B" }, false);
+                s.Wait(3.1);
                 string[] songs = s.Output.Split('\n').Where(l => l.StartsWith("(song: ")).ToArray();
-                Assert.Equal(new[] { "(song: Silent Night)", "(song: We Wish You)", "(song: Oh Holy Night)", "(song: Silent Night)" }, songs);
+                Assert.Equal(new[] { "(song: Silent Night)", "(song: We Wish You)", "(song: Oh Holy Night)", "(song: Silent Night)", "(song: Jingle Bells)" }, songs);
             }
         }
 
