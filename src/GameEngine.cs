@@ -1208,7 +1208,7 @@ namespace ChristTree
                                 String s = radio[radioChannel];
                                 if (radioChannel == 1)
                                     s += soundManager.CurrentSong;
-                                s = "Music: " + s + ((radioChannel == 0) ? "" : ". " + (soundManager.MusicVolume * 100).ToString("##") + "%");
+                                s = "Music: " + s + ((radioChannel == 0) ? "" : ". " + (soundManager.MusicVolume * 100).ToString("0") + "%");
                                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
                                 print(new Vector2(640, Config.SafeAreaBottom - 30), s, c, 0.75f);
                                 spriteBatch.End();

@@ -318,7 +318,7 @@ namespace ChristTree
                 CursorMoved = false;
 
             position2D.X = MathHelper.Clamp(position2D.X, 0, 1216);
-            position2D.Y = MathHelper.Clamp(position2D.Y, 0, 1216);
+            position2D.Y = MathHelper.Clamp(position2D.Y, 0, 656);
         }
 
         public void PressAButton()

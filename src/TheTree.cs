@@ -512,7 +512,7 @@ namespace ChristTree
                     if (branches[index].spring == null) branches[index].spring = new Spring();
                     branches[index].spring.setParameters(1.3f + levelIndex * 0.05f, 1.0f, 0.01f);
                     branches[index].spring.setMass(3.0f);
-                    branches[index].displacement = Matrix.CreateFromYawPitchRoll(0, -branches[branchIndex].spring.X, 0);
+                    branches[index].displacement = Matrix.CreateFromYawPitchRoll(0, -branches[index].spring.X, 0);
                     branches[index].BallsWeight = 0;
                     branches[index].Transform = createNewMatrix(boneTransforms[treeBranch.ParentBone.Index], angle, scale, maxscale, levelMatrix);
                     branches[index].Scale = scale;

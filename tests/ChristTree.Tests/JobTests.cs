@@ -62,6 +62,9 @@ namespace ChristTree.Tests
                 Assert.Equal(Session.Field<Color>(s.Player(0), "cursorColor").ToVector3(), arrow.DiffuseColor);
                 Assert.Contains("Pad #1", s.Screen);
                 Assert.DoesNotContain("Pad #2", s.Screen);
+
+                s.Player(0).move(0, Config.ScreenHeight * 2);
+                Assert.InRange(s.Player(0).getPosition.Y, 0, Config.ScreenHeight);
             }
         }
 
@@ -188,6 +191,8 @@ namespace ChristTree.Tests
                 Assert.Contains("Music: Silent Night. 60%", s.Screen);
                 s.Press("dpad left", "dpad left");
                 Assert.Contains("Music: [Auto]Jingle Bells Calm. 60%", s.Screen);
+                s.Press("dpad down", "dpad down", "dpad down", "dpad down", "dpad down", "dpad down");
+                Assert.Contains("Music: [Auto]Jingle Bells Calm. 0%", s.Screen);
                 s.Press("dpad left");
                 Assert.Equal(MediaState.Stopped, MediaPlayer.State);
             }
